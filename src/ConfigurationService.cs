@@ -96,7 +96,7 @@ namespace Sage.Business.CRE.SetupCentral
 			}
 		} 
 
-		public SetupState SetupCentralState
+		public SetupTaskState SetupCentralState
 		{
 			get
 			{

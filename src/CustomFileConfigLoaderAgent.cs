@@ -26,7 +26,7 @@ namespace Sage.Business.CRE.SetupCentral
 	/// </summary>
 	public class CustomFileConfigLoaderAgent : Agent
 	{
-		private CustomFileConfigType _updateType = CustomFileConfigType.CT_INSERT;
+		private CustomFileConfigType _updateType = CustomFileConfigType.CT_UPDATE;
 		private string _sourceTableName = "";
 		private string _dataSetName = "";
 		private string _dataTableName = "";

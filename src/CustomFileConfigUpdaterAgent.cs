@@ -15,7 +15,7 @@ namespace Sage.Business.CRE.SetupCentral
 	/// </summary>
 	public class CustomFileConfigUpdaterAgent : Agent
 	{
-		private CustomFileConfigType _updateType = CustomFileConfigType.CT_INSERT;
+		private CustomFileConfigType _updateType = CustomFileConfigType.CT_UPDATE;
 		private string _dataSetName = "";
 		private string _dataTableName = "";
 		private string _fileAbbreviation = "";
@@ -97,7 +97,7 @@ namespace Sage.Business.CRE.SetupCentral
 			{
 				StringWriter outstream = new StringWriter();
 				XmlTextWriter xmlWriter = new XmlTextWriter(outstream);
-				xmlWriter.WriteStartElement("FileConfigruation");
+				xmlWriter.WriteStartElement("FileConfiguration");
 				xmlWriter.WriteAttributeString("Abbreviation", this.FileAbbreviation);
 				// WriteRaw inserts sUpdate unescaped, which works because CreateUpdateXml already
 				// produced well-formed XML.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Specialized;
 using System.IO;
 using System.Xml;
 
@@ -121,7 +122,7 @@ namespace Sage.Business.CRE.SetupCentral
 		public bool CreateAllFiles()
 		{
 			bool bResult = true;
-			string[] fileSpecs = _config.FileConfiguration.FileSpecifications;
+			StringCollection fileSpecs = _config.FileConfiguration.FileSpecifications;
 
 			// One failing file does not stop the rest; its error is logged and the overall result
 			// becomes false.

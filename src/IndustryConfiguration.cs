@@ -11,9 +11,7 @@ using Sage.Business.AOF;
 
 using Sage.Configuration;
 using Sage.Data.CRE;
-using Sage.Business.CRE.AppDataServices;
 using Sage.Business.CRE.FormattingService;
-using Sage.Business.CRE.TextServices;
 using Sage.CRE.GeneralLedger.Public;
 
 namespace Sage.Business.CRE.SetupCentral
