@@ -55,9 +55,9 @@ namespace Sage.Business.CRE.FormattingService
 		{
 			DataField field = (DataField) new MetaDataLoader().GetMetaData(tableName, MetaDataLoader.ConnectionType.Accounting)[columnName];
 			int position = 0;
-			foreach (DataRow section in GetSectionsForFieldCode(field.FieldCode).Select("Length IS NOT NULL"))
+			foreach (DataRow section in GetSectionsForFieldCode(field.FieldCode).Rows)
 			{
-				int length = (int) section["Length"];
+				int length = section.IsNull("Length") ? 0 : (int) section["Length"];
 				if (position + length > value.Length)
 					break;
 				if (section["SectionCode"].Equals(sectionCode))
