@@ -55,9 +55,11 @@ namespace Sage.Business.CRE.SetupCentral
 			{
 				SetupTaskState state = SetupTaskState.NotStarted;
 				IDataStore dataStore = DataStore;
-				if (dataStore != null && dataStore.GetValue(_setupStatePath, _setupStateKey).Length > 0)
+				if (dataStore != null)
 				{
-					state = (SetupTaskState) Enum.Parse(typeof(SetupTaskState), dataStore.GetValue(_setupStatePath, _setupStateKey));
+					string value = dataStore.GetValue(_setupStatePath, _setupStateKey);
+					if (value.Length > 0)
+						state = (SetupTaskState) Enum.Parse(typeof(SetupTaskState), value);
 				}
 				return state;
 			}
