@@ -275,7 +275,7 @@ namespace Sage.Business.CRE.SetupCentral
 		{
 			if (_setupTasks == null)
 			{
-				_setupTasks = new StringCollection();
+				StringCollection setupTasks = new StringCollection();
 				_configFileMap = new Hashtable();
 				Hashtable taskOrder = new Hashtable();
 				ArrayList seqList = new ArrayList();
@@ -295,7 +295,8 @@ namespace Sage.Business.CRE.SetupCentral
 						int seq = XmlConvert.ToInt16(reader["Sequence"]);
 						seqList.Add(seq);
 
-						taskOrder[seq] = reader["ID"];
+						// A second file with the same Sequence throws here too, so no task is dropped.
+						taskOrder.Add(seq, reader["ID"]);
 						// A second file with the same ID throws here, because Hashtable.Add
 						// rejects duplicate keys.
 						_configFileMap.Add(reader["ID"], sFileName);
@@ -308,8 +309,10 @@ namespace Sage.Business.CRE.SetupCentral
 				for (int idx = 0; idx < seqList.Count; ++idx)
 				{
 					int nNextSeq = (int) seqList[idx];
-					_setupTasks.Add((string) taskOrder[nNextSeq]);
+					setupTasks.Add((string) taskOrder[nNextSeq]);
 				}
+				// Cached only after a full read, so a read that throws is tried again on the next call.
+				_setupTasks = setupTasks;
 			}
 		}
 		#endregion

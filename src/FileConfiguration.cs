@@ -112,7 +112,7 @@ namespace Sage.Business.CRE.SetupCentral
 		{
 			if (_availableFileSpecifications == null)
 			{
-				_availableFileSpecifications = new StringCollection();
+				StringCollection fileSpecifications = new StringCollection();
 				_configFileMap = new Hashtable();
 				string[] sFiles = Directory.GetFiles(FileConfigurationFolder, "*.xml");
 				foreach (string sFileName in sFiles)
@@ -126,12 +126,14 @@ namespace Sage.Business.CRE.SetupCentral
 					// skipped.
 					if (!string.IsNullOrEmpty(reader["Abbreviation"]))
 					{
-						_availableFileSpecifications.Add(reader["Abbreviation"]);
+						fileSpecifications.Add(reader["Abbreviation"]);
 						// A duplicate abbreviation throws here, after it was already added to the
 						// list, and that aborts the read.
 						_configFileMap.Add(reader["Abbreviation"], sFileName);
 					}
 				}
+				// Cached only after a full read, so a read that throws is tried again on the next call.
+				_availableFileSpecifications = fileSpecifications;
 			}
 		}
 		#endregion

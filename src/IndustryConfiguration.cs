@@ -248,10 +248,12 @@ namespace Sage.Business.CRE.SetupCentral
 		{
 			if (_exampleCostAccountLists == null)
 			{
-				_exampleCostAccountLists = new DataSet();
+				DataSet exampleCostAccountLists = new DataSet();
 				// Example lists are returned as read, with no trimming, duplicate removal or
 				// metadata check.
-				ParseNodeLists(_exampleCostAccountLists, "ExampleCostAccountLists", "AccountList");
+				ParseNodeLists(exampleCostAccountLists, "ExampleCostAccountLists", "AccountList");
+				// Cached only after a full read, so a read that throws is tried again on the next call.
+				_exampleCostAccountLists = exampleCostAccountLists;
 			}
 			return _exampleCostAccountLists;
 		}
