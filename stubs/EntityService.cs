@@ -94,12 +94,11 @@ namespace Sage.Business.AOF
 						EmptyDataSet(service).WriteXml(fileName, XmlWriteMode.WriteSchema);
 						return results;
 					case "GetData":
-						DataSet ds = EmptyDataSet(service);
+						DataSet ds = new DataSet();
 						if (File.Exists(fileName))
-						{
-							ds = new DataSet();
 							ds.ReadXml(fileName, XmlReadMode.ReadSchema);
-						}
+						else
+							ds = EmptyDataSet(service);
 						foreach (string name in names)
 						{
 							results[name] = ds;

@@ -7,14 +7,20 @@ namespace Sage.Business.CRE
 {
 	public static class GlobalUtilities
 	{
+		private static XmlDocument _tokens;
+
 		/// <summary>
 		/// Replaces each custom token in the text with its customer-facing term.
 		/// </summary>
 		public static string ReplaceCustomTokens(string text)
 		{
-			XmlDocument tokens = new XmlDocument();
-			tokens.Load(Path.Combine(Path.GetDirectoryName(typeof(GlobalUtilities).Assembly.Location), "CustomTokens.xml"));
-			foreach (XmlElement token in tokens.DocumentElement.ChildNodes)
+			// Read once, as each replaced description calls this.
+			if (_tokens == null)
+			{
+				_tokens = new XmlDocument();
+				_tokens.Load(Path.Combine(Path.GetDirectoryName(typeof(GlobalUtilities).Assembly.Location), "CustomTokens.xml"));
+			}
+			foreach (XmlElement token in _tokens.DocumentElement.ChildNodes)
 			{
 				text = text.Replace(token.GetAttribute("Name"), token.GetAttribute("Term"));
 			}
