@@ -20,10 +20,10 @@ namespace Sage.Business.CRE.SetupCentral
 	/// </summary>
 	public interface IFileCreationServiceMonitor
 	{
-		/** 
-		 * Called when an xml file is parsed in the creation process
-		 * to report the nodes applied while a file is built.
-		 */
+		/// <summary>
+		/// Called when an xml file is parsed in the creation process
+		/// to report the nodes applied while a file is built.
+		/// </summary>
 		void MonitorAppliedNodes(string strXmlNode, XmlNode baseNode, OverrideLevels overrideLevel);
 	}
 }
