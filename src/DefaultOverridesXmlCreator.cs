@@ -86,8 +86,6 @@ namespace Sage.Business.CRE.SetupCentral
 			// stored in specific XML file for an Abbreviation.
 			XmlDocument xmlDoc = new XmlDocument();
 
-			DatabaseFolderSettings oSettings = new DatabaseFolderSettings();
-
 			// This is the path of temporary folder file will be created.
 			string strFile = Path.Combine(Path.GetTempPath(), String.Format(
 				"{0}DefaultSettings.xml", strTaskId));
@@ -177,23 +175,23 @@ namespace Sage.Business.CRE.SetupCentral
 				att.Value = xNode.Name;
 				newNode.Attributes.Append(att);
 
-				// Element 1.
-				XmlNode sChildNode1 = _xmlDoc.CreateElement(ELEM1);
-				sChildNode1.InnerText = xNode.Attributes[MASTER_ATTRIB_SEQ].Value;
+				// Seq element.
+				XmlNode sSeqNode = _xmlDoc.CreateElement(SEQ_ELEMENT);
+				sSeqNode.InnerText = xNode.Attributes[MASTER_ATTRIB_SEQ].Value;
 				// Append newely created node to the created section.
-				newNode.AppendChild(sChildNode1);
+				newNode.AppendChild(sSeqNode);
 
-				// Element 2.
-				XmlNode sChildNode2 = _xmlDoc.CreateElement(ELEM2);
-				sChildNode2.InnerText = xNode.Attributes[MASTER_ATTRIB_NAME].Value;
+				// Name element.
+				XmlNode sNameNode = _xmlDoc.CreateElement(NAME_ELEMENT);
+				sNameNode.InnerText = xNode.Attributes[MASTER_ATTRIB_NAME].Value;
 				// Append newely created node to the created section.
-				newNode.AppendChild(sChildNode2);
+				newNode.AppendChild(sNameNode);
 
-				// Element 3.
-				XmlNode sChildNode3 = _xmlDoc.CreateElement(ELEM3);
-				sChildNode3.InnerText = xNode.Attributes[MASTER_ATTRIB_DESC].Value;
+				// Description element.
+				XmlNode sDescNode = _xmlDoc.CreateElement(DESC_ELEMENT);
+				sDescNode.InnerText = xNode.Attributes[MASTER_ATTRIB_DESC].Value;
 				// Append newely created node to the created section.
-				newNode.AppendChild(sChildNode3);
+				newNode.AppendChild(sDescNode);
 
 				// New settings are placed by Seq so the section stays in ascending order; example:
 				// with Seq 1 and 5 present, Seq 3 goes after 1.
@@ -244,7 +242,7 @@ namespace Sage.Business.CRE.SetupCentral
 				{
 					foreach (XmlNode elements in child.ChildNodes)
 					{
-						if (elements.Name == ELEM1)
+						if (elements.Name == SEQ_ELEMENT)
 						{
 							// Seq values must be integers, or Parse throws; existing entries are
 							// assumed to be sorted already.
@@ -279,7 +277,7 @@ namespace Sage.Business.CRE.SetupCentral
 				string[] cultures = nodeReader[CULTURES_ATTRIBUTE].Split(',');
 				foreach(string culture in cultures)
 				{
-					if(Thread.CurrentThread.CurrentCulture.Name == (string)culture.Trim())
+					if(Thread.CurrentThread.CurrentCulture.Name == culture.Trim())
 					{
 						returnValue = true;
 						break;
@@ -313,7 +311,7 @@ namespace Sage.Business.CRE.SetupCentral
 								{
 									// The App attribute value becomes the task element name under
 									// which the setting is filed.
-									AddNode(settingsReader[MASTER_ATTRIB_APP].ToString(), settings);
+									AddNode(settingsReader[MASTER_ATTRIB_APP], settings);
 								}
 							}
 						}
@@ -328,7 +326,7 @@ namespace Sage.Business.CRE.SetupCentral
 			{
 				foreach (XmlNode elements in child.ChildNodes)
 				{
-					if(elements.Name == ELEM2 || elements.Name == ELEM3)
+					if(elements.Name == NAME_ELEMENT || elements.Name == DESC_ELEMENT)
 					{
 						elements.InnerText = GlobalUtilities.ReplaceCustomTokens(elements.InnerText);
 					}
@@ -350,11 +348,11 @@ namespace Sage.Business.CRE.SetupCentral
 			}
 			
 			// set a document with the applied nodes
-			XmlDocument effectuationDocument = new XmlDocument();
-			effectuationDocument.LoadXml(strXmlNode);
+			XmlDocument appliedNodesDocument = new XmlDocument();
+			appliedNodesDocument.LoadXml(strXmlNode);
 
 			// select the node list if processed nodes isn't null
-			XmlNode nodeProcessedListNode = effectuationDocument.SelectSingleNode("//NodesProcessed");
+			XmlNode nodeProcessedListNode = appliedNodesDocument.SelectSingleNode("//NodesProcessed");
 			if(nodeProcessedListNode != null)
 			{
 				// For each processed node, the comma separated names in its
@@ -404,9 +402,9 @@ namespace Sage.Business.CRE.SetupCentral
 		private const string CULTURES_ATTRIBUTE = "Cultures";
 
 		// The string values for the default setting elements
-		private const string ELEM1 = "SEQ";
-		private const string ELEM2 = "NAME";
-		private const string ELEM3 = "DESC";
+		private const string SEQ_ELEMENT = "SEQ";
+		private const string NAME_ELEMENT = "NAME";
+		private const string DESC_ELEMENT = "DESC";
 		
 		private const string MASTER_ATTRIB_SEQ = "Seq";
 		private const string MASTER_ATTRIB_NAME = "Name";
