@@ -24,13 +24,13 @@ namespace Sage.Business.CRE.SetupCentral {
             // Calls at the same level add up: earlier processed nodes are written first, then the
             // new ones, under a single NodesProcessed element.
             if (_overridesByLevel.Contains(overrideLevel)) {
-                XmlDocument doc2 = (XmlDocument)_overridesByLevel[overrideLevel];
-                if (doc2 != null) {
-                    XmlNode nodesProcessed2 = doc2.SelectSingleNode("//NodesProcessed");
-                    if (nodesProcessed2 != null) {
+                XmlDocument previousDoc = (XmlDocument)_overridesByLevel[overrideLevel];
+                if (previousDoc != null) {
+                    XmlNode previousNodesProcessed = previousDoc.SelectSingleNode("//NodesProcessed");
+                    if (previousNodesProcessed != null) {
                         // Raw inner XML is copied without escaping, so it must already be
                         // well-formed for the reload to succeed.
-                        xmlWriter.WriteRaw(nodesProcessed2.InnerXml);
+                        xmlWriter.WriteRaw(previousNodesProcessed.InnerXml);
                     }
                 }
             }
