@@ -510,10 +510,10 @@ namespace Sage.Business.CRE.SetupCentral
 			}
 
 			IDataField returnValue = null;
-			IMetaDataTable licenseTable =  _metaDataLoader.GetMetaData(metaDataTableName,MetaDataLoader.ConnectionType.Accounting);
-			if (licenseTable != null) 
+			IMetaDataTable metaDataTable =  _metaDataLoader.GetMetaData(metaDataTableName,MetaDataLoader.ConnectionType.Accounting);
+			if (metaDataTable != null) 
 			{
-				returnValue = licenseTable[strColumnName];
+				returnValue = metaDataTable[strColumnName];
 			}
 			return returnValue;
 		}
@@ -616,12 +616,12 @@ namespace Sage.Business.CRE.SetupCentral
 						XmlNodeReader insertRowNodeReader = new XmlNodeReader(insertNode);
 						insertRowNodeReader.MoveToContent();
 
-						Hashtable hashInsensitiveProps = new Hashtable();
-						hashInsensitiveProps.Add("InsertRowsNode", insertNode);
+						Hashtable commandParams = new Hashtable();
+						commandParams.Add("InsertRowsNode", insertNode);
 						// The reader's DataTableName attribute names the key under which the
 						// command receives the section table.
-						hashInsensitiveProps.Add(insertRowNodeReader["DataTableName"], dt);
-						ent.Execute("SharedBusinessCommands:SimpleInsertFromXml", hashInsensitiveProps);
+						commandParams.Add(insertRowNodeReader["DataTableName"], dt);
+						ent.Execute("SharedBusinessCommands:SimpleInsertFromXml", commandParams);
 					}
 
 				}
@@ -632,10 +632,10 @@ namespace Sage.Business.CRE.SetupCentral
 					{
 						XmlNodeReader updateRowNodeReader = new XmlNodeReader(updateFormatTableNode);
 						updateRowNodeReader.MoveToContent();
-						Hashtable hashInsensitiveProps = new Hashtable();
-						hashInsensitiveProps.Add("UpdateRowsNode", updateFormatTableNode);
-						hashInsensitiveProps.Add(updateRowNodeReader["DataTableName"], dt);
-						ent.Execute("SharedBusinessCommands:SimpleUpdateFromXml", hashInsensitiveProps);
+						Hashtable commandParams = new Hashtable();
+						commandParams.Add("UpdateRowsNode", updateFormatTableNode);
+						commandParams.Add(updateRowNodeReader["DataTableName"], dt);
+						ent.Execute("SharedBusinessCommands:SimpleUpdateFromXml", commandParams);
 					}
 				}
 
