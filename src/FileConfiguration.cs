@@ -89,7 +89,7 @@ namespace Sage.Business.CRE.SetupCentral
 		/// </summary>
 		private static string GetCustomFileConfigPath(string fileAbbreviation)
 		{
-			DatabaseFolderSettings dfs = new Sage.Business.CRE.SetupCentral.DatabaseFolderSettings();
+			DatabaseFolderSettings dfs = new DatabaseFolderSettings();
 			return Path.Combine(dfs.DataFolderConfigFolder, fileAbbreviation + ".xml");
 		}
 

@@ -60,7 +60,7 @@ namespace Sage.Business.CRE.SetupCentral
 					// A file already on the stack means its dependencies lead back to it, so
 					// recursing again would never end.
 					if(_filesInProgress.Contains(reader[FILE_ABBREVIATION])) {
-					    throw new System.StackOverflowException("There is a circular dependency between files.");
+					    throw new StackOverflowException("There is a circular dependency between files.");
 					}
 					// The pop in the finally keeps the stack matched to the call chain even when a
 					// dependency or command throws, so a later CreateFile call is not mistaken for
@@ -189,7 +189,7 @@ namespace Sage.Business.CRE.SetupCentral
 			}
 			else
 			{
-                throw new System.Xml.XmlException(string.Format("The {0} node is missing one or more of the required attributes",
+                throw new XmlException(string.Format("The {0} node is missing one or more of the required attributes",
                     reader[FILE_ABBREVIATION]));
 			}
             return bFileCreated;

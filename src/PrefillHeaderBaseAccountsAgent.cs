@@ -26,7 +26,7 @@ namespace Sage.Business.CRE.SetupCentral
 				DataTable dtFullAccounts = GetFullAccounts();
 				DataTable dtBaseAccounts = GetBaseAccounts();
 
-				FormattingService.FormattingService fs  = new Sage.Business.CRE.FormattingService.FormattingService((AccountingConnectionInfo)EntityService.GetDefaultConnection(workingSet));
+				FormattingService.FormattingService fs  = new FormattingService.FormattingService((AccountingConnectionInfo)EntityService.GetDefaultConnection(workingSet));
 
 				for(int i = 0; dv != null && i < dv.Count; i++)
 				{
