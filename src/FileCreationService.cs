@@ -254,8 +254,8 @@ namespace Sage.Business.CRE.SetupCentral
                     string fileSpec = reference.Attributes["Filespec"].InnerText;
                     if (fileSpec.Length > 0) {
                         // get all files in the given directory that match the file spec
-                        string[] refernceFiles = Directory.GetFiles(IndustryConfiguration.ReferenceFilesBasePath, fileSpec);
-                        foreach (string referenceFile in refernceFiles) {
+                        string[] referenceFiles = Directory.GetFiles(IndustryConfiguration.ReferenceFilesBasePath, fileSpec);
+                        foreach (string referenceFile in referenceFiles) {
                             XmlDocument referenceFileDoc = new XmlDocument();
                             referenceFileDoc.Load(referenceFile);
                             // The same parameter table is reused, so it is cleared to keep exactly
